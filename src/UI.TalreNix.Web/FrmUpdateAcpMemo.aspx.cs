@@ -23,6 +23,7 @@ namespace UI.TalreNix.Web
             if (!IsPostBack)
             {
                 lbCsmBatchNo.Text = HttpUtility.HtmlEncode(strDefCsmBatchNo);
+                AddCol();
                 //載入傳票補助單位摘要
                 string strAcpBatchMemo = LoadAcpBatchMemo();
                 TBBatchAcpMemo.Text = strAcpBatchMemo;
