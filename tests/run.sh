@@ -14,9 +14,10 @@ save() { get "$v" >/dev/null; curl -s "$u?$v" --data-urlencode __VIEWSTATE="$(f 
   --data-urlencode __EVENTVALIDATION="$(f __EVENTVALIDATION)" --data-urlencode TBBatchAcpMemo="$1" --data-urlencode BtnSave=儲存; }
 rows() { q "select string_agg(m, ' ' order by m collate \"C\") from (select acpMemo || '|' || coalesce(acpBatchMemo, '') m from actPay
   union all select acpMemo || '|' || coalesce(acpBatchMemo, '') from actPay1 union all select acmMemo || '|' || coalesce(acmBatchMemo, '') from actMain) t"; }
-q "insert into cashMain1 values (115, 7); insert into cashDtl1 values (115, 7, 115, 1, null, 0, 115, 1, 0), (115, 7, 115, 2, null, 0, 115, 2, 1);
-  insert into actPay values (115, 1, 115, 1, 0, '舊a'), (115, 2, 115, 2, 0, 'b'); insert into actPay1 values (115, 2, 115, 2, 1, 'c');
-  insert into actMain values (115, 1, 'Trl1', 'd', null), (115, 2, 'Pay1', 'e', null)"
+q "insert into cashMain1 values (115, 7); insert into cashDtl1 values (115, 7, 115, 1, null, 0, 115, 1, 0), (115, 7, 115, 2, null, 0, 115, 2, 1), (115, 7, 114, 3, null, 0, 115, 3, 0);
+  insert into actPay values (115, 1, 115, 1, 0, '舊a'), (115, 2, 115, 2, 0, 'b'), (114, 3, 115, 3, 0, 'f');
+  insert into actPay1 values (115, 2, 115, 2, 1, 'c'), (114, 3, 115, 3, 0, 'g');
+  insert into actMain values (115, 1, 'Trl1', 'd', null), (115, 2, 'Pay1', 'e', null), (114, 3, 'Other', 'h', null)"
 
 ok "no query string" '<span id="lbCsmBatchNo"></span>.*<input type="text" name="TBBatchAcpMemo" id="TBBatchAcpMemo" />' "$(get)"
 ok "AddCol" 2 "$(q "select count(*) from information_schema.columns where column_name = 'acpbatchmemo'")"
@@ -24,9 +25,9 @@ q "update actPay set acpBatchMemo = '舊'"
 v="csmYear=115&csmNo=7&csmBatchNo=B%3C1%261"
 ok open '<span id="lbCsmBatchNo">B&lt;1&amp;1</span>.*value="舊"' "$(get "$v")"
 ok save 'alert("更新成功。")' "$(save 新一)"
-ok "save rows" '^b|舊 e| 新一a|新一 新一c|新一 新一d|新一' "$(rows)"
+ok "save rows" '^b|舊 e| 新一a|新一 新一c|新一 新一d|新一 新一f|新一 新一g|新一 新一h|新一' "$(rows)"
 save 新二 >/dev/null
-ok "save again rows" '^b|舊 e| 新二a|新二 新二c|新二 新二d|新二' "$(rows)"
+ok "save again rows" '^b|舊 e| 新二a|新二 新二c|新二 新二d|新二 新二f|新二 新二g|新二 新二h|新二' "$(rows)"
 ok "too long" 'alert("value too long[^"[:cntrl:]]*");' "$(save "$(printf %0251d 0)")"
 ok "too long rows" '^b|舊 e| 新二a|新二 新二c|新二 新二d|新二' "$(rows)"
 echo "$pass passed, $fail failed"

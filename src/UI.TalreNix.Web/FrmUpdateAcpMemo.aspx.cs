@@ -77,7 +77,7 @@ namespace UI.TalreNix.Web
             sbSql.Append("      FROM cashMain1 CM " + Environment.NewLine);
             sbSql.Append("              JOIN cashDtl1 CD ON CD.csmYear = CM.csmYear AND CD.csmNo = CM.csmNo " + Environment.NewLine);
             sbSql.Append("      Where   CM.csmYear=@parCsmYear And CM.csmNo=@parCsmNo " + Environment.NewLine);
-            sbSql.Append("      AND actPay.acmYear=CD.csmYear AND actPay.acmNo=IsNull(NullIF(CD.acmNoPrv, 0), CD.acmNo) " + Environment.NewLine);
+            sbSql.Append("      AND actPay.acmYear=CD.acmYear AND actPay.acmNo=IsNull(NullIF(CD.acmNoPrv, 0), CD.acmNo) " + Environment.NewLine);
             sbSql.Append("      AND actPay.acpPayYear=CD.acpPayYear AND actPay.acpPayNo =CD.acpPayNo AND CD.acpPayNo1=0" + Environment.NewLine);
 
             sbSql.Append(" --更新ActPay1資料表 " + Environment.NewLine);
@@ -91,7 +91,7 @@ namespace UI.TalreNix.Web
             sbSql.Append("      FROM cashMain1 CM " + Environment.NewLine);
             sbSql.Append("              JOIN cashDtl1 CD ON CD.csmYear = CM.csmYear AND CD.csmNo = CM.csmNo " + Environment.NewLine);
             sbSql.Append("      Where   CM.csmYear=@parCsmYear And CM.csmNo=@parCsmNo " + Environment.NewLine);
-            sbSql.Append("      AND actPay1.acmYear=CD.csmYear AND actPay1.acmNo=IsNull(NullIF(CD.acmNoPrv,0), CD.acmNo) " + Environment.NewLine);
+            sbSql.Append("      AND actPay1.acmYear=CD.acmYear AND actPay1.acmNo=IsNull(NullIF(CD.acmNoPrv,0), CD.acmNo) " + Environment.NewLine);
             sbSql.Append("      AND actPay1.acpPayYear=CD.acpPayYear AND actPay1.acpPayNo =CD.acpPayNo AND actPay1.acpPayNo1=CD.acpPayNo1" + Environment.NewLine);
 
             sbSql.Append(" --更新actMain資料表 " + Environment.NewLine);
@@ -105,7 +105,7 @@ namespace UI.TalreNix.Web
             sbSql.Append("      FROM cashMain1 CM " + Environment.NewLine);
             sbSql.Append("              JOIN cashDtl1 CD ON CD.csmYear = CM.csmYear AND CD.csmNo = CM.csmNo " + Environment.NewLine);
             sbSql.Append("      Where   CM.csmYear=@parCsmYear And CM.csmNo=@parCsmNo " + Environment.NewLine);
-            sbSql.Append("      AND actMain.acmYear=CD.csmYear AND actMain.acmNo=CD.acmNo" + Environment.NewLine);
+            sbSql.Append("      AND actMain.acmYear=CD.acmYear AND actMain.acmNo=CD.acmNo" + Environment.NewLine);
             sbSql.Append("      AND actMain.acmKidNum In ('Other', 'Trl1') " + Environment.NewLine);
 
             DBBaseTool.ParameterCollection parameters = new DBBaseTool.ParameterCollection();
