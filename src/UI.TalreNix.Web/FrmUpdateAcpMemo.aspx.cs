@@ -25,8 +25,7 @@ namespace UI.TalreNix.Web
                 lbCsmBatchNo.Text = HttpUtility.HtmlEncode(strDefCsmBatchNo);
                 AddCol();
                 //載入傳票補助單位摘要
-                string strAcpBatchMemo = LoadAcpBatchMemo();
-                TBBatchAcpMemo.Text = strAcpBatchMemo;
+                TBBatchAcpMemo.Text = LoadAcpBatchMemo();
             }
         }
 
@@ -134,9 +133,7 @@ namespace UI.TalreNix.Web
         /// </summary>
         protected void AddCol()
         {
-            string strSQL = "";
-
-            strSQL = " Alter Table actPay Add acpBatchMemo nvarchar(250);";
+            string strSQL = " Alter Table actPay Add acpBatchMemo nvarchar(250);";
 
             System.Data.SqlClient.SqlConnection myConn = null;
             System.Data.SqlClient.SqlTransaction mySqlTransaction = null;
