@@ -29,6 +29,6 @@ ok "save rows" '^b|舊 e| 新一a|新一 新一c|新一 新一d|新一 新一f|�
 save 新二 >/dev/null
 ok "save again rows" '^b|舊 e| 新二a|新二 新二c|新二 新二d|新二 新二f|新二 新二g|新二 新二h|新二' "$(rows)"
 ok "too long" 'alert("value too long[^"[:cntrl:]]*");' "$(save "$(printf %0251d 0)")"
-ok "too long rows" '^b|舊 e| 新二a|新二 新二c|新二 新二d|新二' "$(rows)"
+ok "too long rows" '^b|舊 e| 新二a|新二 新二c|新二 新二d|新二 新二f|新二 新二g|新二 新二h|新二' "$(rows)"
 echo "$pass passed, $fail failed"
 [ $fail = 0 ]
